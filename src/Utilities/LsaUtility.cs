@@ -201,7 +201,7 @@ namespace Com.Ixrivik.Exchange.Utilities
 			
 			// The text is read up to the first null character, so it relies on the terminator that
 			// SetRunAsPassword stores with the password.
-			string password = Marshal.PtrToStringAuto(lusSecretData.Buffer);
+			string password = Marshal.PtrToStringUni(lusSecretData.Buffer);
 			LsaFreeMemory(policyHandle);
             
 			return password;
