@@ -51,7 +51,7 @@ namespace Com.Ixrivik.Exchange
 			// -1 and Substring throws.
 			int index = currentDir.LastIndexOf("CDOConfig.exe");
 			currentDir = currentDir.Substring(0, index);
-			string setDllHostPath = "\"" + currentDir + "setdllhost.exe\"";
+			string setDllHostPath = currentDir + "setdllhost.exe";
 			
 			RegistryKey key = Registry.ClassesRoot;
 			string parentKey = "CLSID\\{3FA7DEB3-6438-101B-ACC1-00AA00423326}\\InprocServer32";
