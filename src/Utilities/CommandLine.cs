@@ -10,7 +10,8 @@ namespace Com.Ixrivik.Exchange.Utilities
 		}
 
 		/// <summary>
-		/// Starts the command and returns at once, without waiting or reading the exit code.
+		/// Starts the command and waits for it to end, so that what it writes is in place for the
+		/// caller's next step. The exit code is not read.
 		/// </summary>
 		public static void Run(String command, String arguments) 
 		{
@@ -25,6 +26,7 @@ namespace Com.Ixrivik.Exchange.Utilities
 			proc.StartInfo.ErrorDialog = false;
 			proc.EnableRaisingEvents = false;
 			proc.Start();
+			proc.WaitForExit();
 		}
 	}
 }
