@@ -56,7 +56,7 @@ fi
 
 if [ "${1:-}" = test ]; then
 	cd "$root"
-	dotnet test tests/CDOConfig.Tests.csproj --no-build -nologo
+	dotnet test tests/CDOConfig.Tests.csproj --no-build -nologo "${@:2}"
 else
 	cd "$build"
 	mono CDOConfig.exe
