@@ -162,18 +162,18 @@ namespace Com.Ixrivik.Exchange
 			}
 
 				
-			// GetEmailAddress runs before the try, so its failures are not caught here.
 			CDOTest.Test obj = new CDOTest.TestClass();
 			String exchangeServer = GetExchangeServer();
 			String domain = GetDomain();
 			String mailbox = GetMailbox();
 			String cdoMachine = GetCDOMachine();
 			String username = GetUsername();
-			String emailAddress = Utilities.ActiveDirectory.GetEmailAddress(username);
 			String error = new String(' ', 256);
 			
 			try
 			{
+				// A directory failure, such as a user without e-mail address, fails the test too.
+				String emailAddress = Utilities.ActiveDirectory.GetEmailAddress(username);
 				bool res = obj.SendMail(ref exchangeServer, ref domain, ref mailbox, ref cdoMachine, ref username, ref emailAddress, ref error);
 				if (res)
 					MessageBox.Show("Test for CDO Configuration succeeded. Check the test e-mail sent to your Outlook account.", "CDO Configuration", MessageBoxButtons.OK, MessageBoxIcon.Information);

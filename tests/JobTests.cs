@@ -135,7 +135,8 @@ namespace Com.Ixrivik.Exchange.Tests
 		public void TestConfigurationFailsForAUserWithoutMail()
 		{
 			Configure("nomail", "Secret3");
-			Assert.Throws<NullReferenceException>(() => Run((config, form) => Menu(form, 1, 2)));
+			Run((config, form) => Menu(form, 1, 2), Press(DialogResult.OK));
+			Assert.StartsWith("CDO Configuration: Test for CDO Configuration failed.\n", Messages[0]);
 			Assert.False(Directory.Exists(Environment.GetEnvironmentVariable("CDO_MAIL_DROP")));
 		}
 
