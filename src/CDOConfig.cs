@@ -69,6 +69,7 @@ namespace Com.Ixrivik.Exchange
 		{
 			SetSurrogateName(null);
 			SetCDOMachine(null);
+			SetMailbox(null);
 			Surrogate server = new Surrogate();
 			server.Delete(CDOAppId);
 		}

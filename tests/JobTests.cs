@@ -146,12 +146,13 @@ namespace Com.Ixrivik.Exchange.Tests
 			Configure("svcmail", "Secret1");
 			string[] fields = null;
 			Run((config, form) => {
+				config.SetMailbox("shared");
 				Menu(form, 1, 1);
-				fields = new[] { form.txtSurrogateName.Text, form.txtCDOMachine.Text, form.txtExchangeServer.Text, form.txtUsername.Text, form.txtPassword.Text };
+				fields = new[] { form.txtSurrogateName.Text, form.txtCDOMachine.Text, form.txtExchangeServer.Text, form.txtUsername.Text, form.txtPassword.Text, form.txtMailbox.Text };
 			}, Press(DialogResult.Yes));
 			Assert.Equal("Delete CDO Configuration: Are you sure you want to delete existing CDO configuration?", Messages[0]);
 			Assert.Null(Registry.ClassesRoot.OpenSubKey(AppIdKey));
-			Assert.Equal(new[] { "", "", "", "", "" }, fields);
+			Assert.Equal(new[] { "", "", "", "", "", "" }, fields);
 		}
 
 		[Fact]
