@@ -1,7 +1,7 @@
 #!/usr/bin/env bash
 # Start script: runs the CDO Configuration tool on Linux, with the stand-ins of stubs/ in place of
 # what Windows, CDO and Active Directory provide.
-#   bash stubs/cdoconfig.sh        builds if needed, then starts the program
+#   bash stubs/cdoconfig.sh        builds what changed, then starts the program
 #   bash stubs/cdoconfig.sh test   builds, then runs the tests the same way, with all state in a
 #                                  folder of their own
 # It installs the regsvr32 stand-in at /regsvr32.exe and registers CDO (the MAPI stand-in) with
@@ -20,7 +20,7 @@ build=$root/build
 if [ -z "${CDOCONFIG_INSIDE:-}" ]; then
 	if [ "${1:-}" = test ]; then
 		dotnet build "$root/tests/CDOConfig.Tests.csproj" -nologo -v quiet
-	elif [ ! -f "$build/CDOConfig.exe" ] || [ ! -f "$build/libadvapi32.so" ]; then
+	else
 		dotnet build "$root/src/CDOConfig.csproj" -nologo -v quiet
 	fi
 	CDOCONFIG_INSIDE=1 exec unshare --net bash "$0" "$@"
