@@ -61,11 +61,9 @@ uint32_t LsaStorePrivateData(void *policy, const LSA_UNICODE_STRING *key, const 
 {
 	char path[4096];
 	FILE *f;
-	if (!policy || !key || !key->Buffer)
+	if (!policy || !key || !key->Buffer || !data || !data->Buffer)
 		return STATUS_INVALID_PARAMETER;
 	secret_path(key, path, sizeof path);
-	if (!data || !data->Buffer)
-		return remove(path) == 0 ? STATUS_SUCCESS : STATUS_OBJECT_NAME_NOT_FOUND;
 	umask(077);
 	if (!(f = fopen(path, "wb")))
 		return STATUS_ACCESS_DENIED;
