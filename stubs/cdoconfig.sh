@@ -6,9 +6,10 @@
 #                                  folder of their own
 # It installs the regsvr32 stand-in at /regsvr32.exe and registers CDO (the MAPI stand-in) with
 # it, creates HKLM\SOFTWARE\Microsoft\Ole when missing, then, in a private network namespace where
-# this machine's name stands for 127.0.0.1 alone, starts slapd with the directory's seed (and
-# Xvfb when there is no display) and runs the program from build/. It stops what it started when
-# the program ends.
+# this machine's name stands for 127.0.0.1 alone, and a private mount namespace where /etc/hosts
+# also holds the directory's machines (stubs/directory/hosts), starts slapd with the directory's
+# seed (and Xvfb when there is no display) and runs the program from build/. It stops what it
+# started when the program ends.
 # Settings (environment): LSA_SECRETS_DIR, the LSA secrets' folder (default /var/lib/lsa-secrets);
 # LOGON_ACCOUNTS, the sign-in stand-in's accounts (default stubs/directory/accounts);
 # CDO_MAIL_DROP, the folder into which the test e-mail is sent (default /var/spool/cdo-maildrop);
@@ -23,13 +24,16 @@ if [ -z "${CDOCONFIG_INSIDE:-}" ]; then
 	else
 		dotnet build "$root/src/CDOConfig.csproj" -nologo -v quiet
 	fi
-	CDOCONFIG_INSIDE=1 exec unshare --net bash "$0" "$@"
+	CDOCONFIG_INSIDE=1 exec unshare --net --mount bash "$0" "$@"
 fi
 
 ip link set lo up
 data=$(mktemp -d)
 pids=()
-trap 'kill "${pids[@]}" 2>/dev/null; wait 2>/dev/null; rm -rf "$data"' EXIT
+trap 'kill "${pids[@]}" 2>/dev/null; wait 2>/dev/null; umount /etc/hosts; rm -rf "$data"' EXIT
+# /etc/hosts may lack its last newline: echo gives one, so that the first line appended stays whole.
+{ cat /etc/hosts; echo; cat "$root/stubs/directory/hosts"; } > "$data/hosts"
+mount --bind "$data/hosts" /etc/hosts
 if [ "${1:-}" = test ]; then
 	export MONO_REGISTRY_PATH=$data/registry LSA_SECRETS_DIR=$data/secrets CDO_MAIL_DROP=$data/maildrop
 fi

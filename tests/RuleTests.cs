@@ -73,6 +73,8 @@ namespace Com.Ixrivik.Exchange.Tests
 			Assert.True(ActiveDirectory.ValidateMachine("exch01"));
 			Assert.False(ActiveDirectory.ValidateMachine("exch*"));
 			Assert.False(ActiveDirectory.ValidateMachine("exch01)(name=*"));
+			Assert.True(ActiveDirectory.ValidateMachine("198.51.100.25"));
+			Assert.False(ActiveDirectory.ValidateMachine("198.51.100.26"));
 		}
 	}
 }
