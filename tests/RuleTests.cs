@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Windows.Forms;
 using Com.Ixrivik.Exchange;
 using Com.Ixrivik.Exchange.Utilities;
@@ -25,6 +26,10 @@ namespace Com.Ixrivik.Exchange.Tests
 			Assert.False(new CDOConfig().IsComplete());
 			Configure("svcmail", "Secret1");
 			Registry.ClassesRoot.OpenSubKey(AppIdKey, true).SetValue("ExchangeServer", "");
+			Assert.False(new CDOConfig().IsComplete());
+			// A password that was never stored, or is lost, counts as missing.
+			Configure("svcmail", "Secret1");
+			Directory.Delete(Environment.GetEnvironmentVariable("LSA_SECRETS_DIR"), true);
 			Assert.False(new CDOConfig().IsComplete());
 		}
 

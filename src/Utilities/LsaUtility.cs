@@ -20,15 +20,15 @@ namespace Com.Ixrivik.Exchange.Utilities
 			public const Int32 POLICY_VIEW_AUDIT_INFORMATION  = (Int32)2L;
 			public const Int32 POLICY_GET_PRIVATE_INFORMATION = (Int32)4L;
 			public const Int32 POLICY_TRUST_ADMIN             = (Int32)8L;
-			public const Int32 POLICY_CREATE_ACCOUNT          = (Int32)10L;
-			public const Int32 POLICY_CREATE_SECRET           = (Int32)20L;
-			public const Int32 POLICY_CREATE_PRIVILEGE        = (Int32)40L;
-			public const Int32 POLICY_SET_DEFAULT_QUOTA_LIMITS= (Int32)80L;
-			public const Int32 POLICY_SET_AUDIT_REQUIREMENTS  = (Int32)100L;
-			public const Int32 POLICY_AUDIT_LOG_ADMIN         = (Int32)200L;
-			public const Int32 POLICY_SERVER_ADMIN            = (Int32)400L;
-			public const Int32 POLICY_LOOKUP_NAMES            = (Int32)800L;
-			public const Int32 POLICY_NOTIFICATION            = (Int32)1000L;
+			public const Int32 POLICY_CREATE_ACCOUNT          = (Int32)0x10L;
+			public const Int32 POLICY_CREATE_SECRET           = (Int32)0x20L;
+			public const Int32 POLICY_CREATE_PRIVILEGE        = (Int32)0x40L;
+			public const Int32 POLICY_SET_DEFAULT_QUOTA_LIMITS= (Int32)0x80L;
+			public const Int32 POLICY_SET_AUDIT_REQUIREMENTS  = (Int32)0x100L;
+			public const Int32 POLICY_AUDIT_LOG_ADMIN         = (Int32)0x200L;
+			public const Int32 POLICY_SERVER_ADMIN            = (Int32)0x400L;
+			public const Int32 POLICY_LOOKUP_NAMES            = (Int32)0x800L;
+			public const Int32 POLICY_NOTIFICATION            = (Int32)0x1000L;
 			public const Int32 POLICY_ALL_ACCESS              = (
 				POLICY_VIEW_LOCAL_INFORMATION |
 				POLICY_VIEW_AUDIT_INFORMATION |
@@ -81,11 +81,11 @@ namespace Com.Ixrivik.Exchange.Utilities
 			int DesiredAccess, out IntPtr PolicyHandle );
 
 		[DllImport("advapi32.dll", SetLastError=true, PreserveSig=true)]
-		static extern long LsaAddAccountRights(
+		static extern uint LsaAddAccountRights(
 			IntPtr PolicyHandle,             // open policy handle from OpenPolicy function
 			IntPtr pSID,                     // SID to grant privilege
 			LSA_UNICODE_STRING [] UserRights,  // privileges
-			long CountOfRights);             // number of privileges
+			uint CountOfRights);             // number of privileges
     
 		[DllImport("advapi32")]
 		public static extern void FreeSid(IntPtr pSid);
@@ -114,7 +114,7 @@ namespace Com.Ixrivik.Exchange.Utilities
 		static extern int GetLastError();
 
 		[DllImport("advapi32.dll", PreserveSig=true)]
-		static extern long LsaNtStatusToWinError(long status);
+		static extern uint LsaNtStatusToWinError(uint status);
 
 		[DllImport("advapi32.dll", PreserveSig=true)]
 		static extern uint LsaRetrievePrivateData(
@@ -176,9 +176,9 @@ namespace Com.Ixrivik.Exchange.Utilities
 			// The key name must be built exactly as in SetRunAsPassword, "SCM:" followed by the
 			// AppId, or the lookup finds a different secret.
 			LSA_UNICODE_STRING key = new LSA_UNICODE_STRING();
-			// The byte length counts the terminating null. For example, a 10-character key name
-			// gives (10+1)*2 = 22 bytes.
-			key.Length = (UInt16)((keyName.Length+1)*2);
+			// The byte length leaves out the terminating null. For example, a 10-character key name
+			// gives 10*2 = 20 bytes.
+			key.Length = (UInt16)(keyName.Length*2);
 			key.MaximumLength = (UInt16)((keyName.Length+1)*2);
 			key.Buffer = Marshal.StringToHGlobalUni(keyName);
 			IntPtr PrivateData;
@@ -190,6 +190,8 @@ namespace Com.Ixrivik.Exchange.Utilities
 			{
 				int ret = (int)LsaNtStatusToWinError(rc);
 				Console.WriteLine(ret);
+				LsaClose(policyHandle);
+				return null;
 			}
 			else
 				Console.WriteLine("Fetching Key: " + rc);
@@ -202,7 +204,8 @@ namespace Com.Ixrivik.Exchange.Utilities
 			// The text is read up to the first null character, so it relies on the terminator that
 			// SetRunAsPassword stores with the password.
 			string password = Marshal.PtrToStringUni(lusSecretData.Buffer);
-			LsaFreeMemory(policyHandle);
+			LsaFreeMemory(PrivateData);
+			LsaClose(policyHandle);
             
 			return password;
 		}
@@ -257,7 +260,7 @@ namespace Com.Ixrivik.Exchange.Utilities
 			// Create data structure to hold the key name
 			string keyName = "SCM:" + AppId;
 			LSA_UNICODE_STRING key = new LSA_UNICODE_STRING();
-			key.Length = (UInt16)((keyName.Length+1)*2);
+			key.Length = (UInt16)(keyName.Length*2);
 			key.MaximumLength = (UInt16)((keyName.Length+1)*2);
 			key.Buffer = Marshal.StringToHGlobalUni(keyName);
 
@@ -272,7 +275,7 @@ namespace Com.Ixrivik.Exchange.Utilities
 			else
 				Console.WriteLine("Fetching Key: " + rc);
 
-			LsaFreeMemory(policyHandle);
+			LsaClose(policyHandle);
 		}
 
 		
@@ -360,7 +363,7 @@ namespace Com.Ixrivik.Exchange.Utilities
 					userRights[0].MaximumLength = (UInt16)((privilegeName.Length+1) * UnicodeEncoding.CharSize);
 
 					// Exactly one right is passed, so the count must match the array length.
-					long res = LsaAddAccountRights(policyHandle, pSid, userRights, 1);
+					uint res = LsaAddAccountRights(policyHandle, pSid, userRights, 1);
 					winErrorCode = LsaNtStatusToWinError(res);
 					if(winErrorCode != 0)
 						Console.WriteLine("LsaAddAccountRights failed: " + winErrorCode);
@@ -371,7 +374,7 @@ namespace Com.Ixrivik.Exchange.Utilities
 
 				// This runs whether or not the policy opened, for every SID that was looked up
 				// successfully.
-				FreeSid(pSid);
+				Marshal.FreeHGlobal(pSid);
 			}
 			// The value returned comes from the last step that ran: the lookup, the open or the
 			// grant.

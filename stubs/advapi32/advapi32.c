@@ -39,7 +39,7 @@ static const char *secrets_dir(void)
 static void secret_path(const LSA_UNICODE_STRING *key, char *path, size_t size)
 {
 	size_t n = snprintf(path, size, "%s/", secrets_dir());
-	for (size_t i = 0; i < key->Length / 2u && key->Buffer[i] && n + 6 < size; i++) {
+	for (size_t i = 0; i < key->Length / 2u && n + 6 < size; i++) {
 		unsigned c = key->Buffer[i];
 		if (c > ' ' && c < 0x7F && c != '/' && c != '%')
 			path[n++] = (char)c;
