@@ -262,10 +262,11 @@ namespace Com.Ixrivik.Exchange
 		public void SetUser(String username, String password) 
 		{
 			// When the account changes, the old account's access and launch rights are removed
-			// before the new one is granted.
-			if (GetUsername() != username && GetUsername() != null)	{
-				security.RemoveAccessPermission(CDOAppId, GetUsername());
-				security.RemoveLaunchPermission(CDOAppId, GetUsername());
+			// before the new one is granted. Both are named with their domain, as RunAs holds them.
+			String oldUsername = identity.GetRunAsUsername(CDOAppId);
+			if (oldUsername != username && GetUsername() != null)	{
+				security.RemoveAccessPermission(CDOAppId, oldUsername);
+				security.RemoveLaunchPermission(CDOAppId, oldUsername);
 			}
 
 			security.AddAccessPermission(CDOAppId, username);

@@ -78,9 +78,9 @@ namespace Com.Ixrivik.Exchange
 		{
 			//Reg it
 			string file = Environment.SystemDirectory + "\\regsvr32.exe";
-			// The DLLs are resolved against the current working directory, which is not
-			// necessarily the folder holding the executable.
-			string currentDir = System.IO.Directory.GetCurrentDirectory();
+			// The DLLs are resolved against the folder holding the executable, whatever the
+			// working directory.
+			string currentDir = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
 			string file1 = currentDir + "\\CDOTest.dll";
 			string file2 = currentDir + "\\DCOMConfig.dll";
 			// /s suppresses regsvr32 dialogs, and each path is quoted so names containing spaces

@@ -56,11 +56,23 @@ namespace Com.Ixrivik.Exchange.Tests
 		[Fact]
 		public void StartWithoutConfigurationCreatesOne()
 		{
-			Start(Press(DialogResult.Yes), Server("exch01"), User("svcmail", "Secret1"));
+			string helper = @"CLSID\" + typeof(CDOTest.TestClass).GUID.ToString("B");
+			Registry.ClassesRoot.DeleteSubKeyTree(helper, false);
+			string workingDirectory = Directory.GetCurrentDirectory();
+			// Started from another folder than the program's.
+			Directory.SetCurrentDirectory(Path.GetTempPath());
+			try
+			{
+				Start(Press(DialogResult.Yes), Server("exch01"), User("svcmail", "Secret1"));
+			}
+			finally
+			{
+				Directory.SetCurrentDirectory(workingDirectory);
+			}
 			Assert.StartsWith("CDO Configuration: No CDO Configuration is found", Messages[0]);
 			Assert.True(new CDOConfig().IsComplete());
 			// The helper DLLs are registered at start.
-			Assert.NotNull(Registry.ClassesRoot.OpenSubKey(@"CLSID\" + typeof(CDOTest.TestClass).GUID.ToString("B")));
+			Assert.NotNull(Registry.ClassesRoot.OpenSubKey(helper));
 		}
 
 		[Fact]
@@ -105,12 +117,14 @@ namespace Com.Ixrivik.Exchange.Tests
 		public void ChangeUserMovesTheAccountsRights()
 		{
 			Configure("svcmail", "Secret1");
+			// An account of the same name in another domain keeps its rights.
+			new DCOMCONFIGLib.SecurityClass().AddAccessPermission(CDOConfig.CDO_CLASSID, @"OTHER\svcmail");
 			string password = null;
 			Run((config, form) => { Button(form, "btnChangeUser"); password = config.GetPassword(); }, User("jdoe", "Secret2"));
 			string jdoe = Domain.ToUpper() + "\\jdoe";
 			Assert.Equal(jdoe, AppIdValue("RunAs"));
 			Assert.Equal("Secret2", password);
-			Assert.Equal(new[] { jdoe }, AppIdValue("AccessPermission"));
+			Assert.Equal(new[] { @"OTHER\svcmail", jdoe }, AppIdValue("AccessPermission"));
 			Assert.Equal(new[] { jdoe }, AppIdValue("LaunchPermission"));
 		}
 
