@@ -12,6 +12,9 @@ namespace Com.Ixrivik.Exchange.Utilities
 		[DllImport("advapi32.dll")]
         private static extern bool LogonUser(String lpszUsername, String lpszDomain, String lpszPassword, int dwLogonType, int dwLogonProvider, ref IntPtr phToken);
 
+		[DllImport("kernel32.dll")]
+		private static extern bool CloseHandle(IntPtr hObject);
+
 		/// <summary>
 		/// Builds "GivenName sn" for each user. A user missing either attribute is skipped, and its
 		/// slot at the end of the array stays null.
@@ -64,6 +67,8 @@ namespace Com.Ixrivik.Exchange.Utilities
 			IntPtr token = IntPtr.Zero;
 			// 2 is an interactive logon and 0 is the default provider.
 			bool valid = LogonUser(username, domain, password, 2, 0, ref token);
+			if (valid)
+				CloseHandle(token);
 			return valid;
 		}
 

@@ -139,6 +139,6 @@ int LogonUser(const char *user, const char *domain, const char *password, int lo
 			&& strcasecmp(name, user) == 0 && strcmp(secret, password) == 0;
 	fclose(f);
 	if (valid && token)
-		*token = (void *)(intptr_t)1;
+		*token = malloc(1);
 	return valid;
 }
