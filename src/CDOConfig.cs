@@ -44,6 +44,8 @@ namespace Com.Ixrivik.Exchange
 		{
 			RegistryKey rootKey = Registry.ClassesRoot;
 			RegistryKey appId = rootKey.OpenSubKey(@"AppID\" + CDOAppId);
+			if (appId != null)
+				appId.Close();
 			return (appId == null ? false : true);
 		}
 
@@ -307,6 +309,7 @@ namespace Com.Ixrivik.Exchange
 			RegistryKey appId = rootKey.OpenSubKey(@"AppID\" + CDOAppId);
 			if (appId != null) {
 				Object value = appId.GetValue("ExchangeServer");
+				appId.Close();
 				return (value == null ? null : (String) value);
 			}
 			else 

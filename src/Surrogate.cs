@@ -30,6 +30,7 @@ namespace Com.Ixrivik.Exchange
 			// The key is created first because SetValue only opens existing keys and would
 			// otherwise fail quietly.
 			RegistryKey theKey = root.CreateSubKey("AppID\\" + cdoAppId); 
+			theKey.Close();
 
 			//overwrite the name of the surrogate (always) 
 			key = Registry.ClassesRoot;

@@ -156,7 +156,7 @@ namespace Com.Ixrivik.Exchange.GUI
 				return;
 			}
 
-			exchangeServer = txtExchangeServer.Text;
+			exchangeServer = esValue;
 			Close();
 			Dispose();
 		}

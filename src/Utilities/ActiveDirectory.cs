@@ -110,9 +110,9 @@ namespace Com.Ixrivik.Exchange.Utilities
 				IPHostEntry entry = Dns.GetHostByAddress(addr);
 				String hostNameFull = entry.HostName;
 				// Keeps the text before the first dot, e.g. "mail.corp.local" gives "mail". A name
-				// without a dot makes Substring throw.
+				// without a dot is kept whole.
 				int i = hostNameFull.IndexOf('.');
-				String hostName = hostNameFull.Substring(0, i);
+				String hostName = (i < 0 ? hostNameFull : hostNameFull.Substring(0, i));
 				return hostName;
 			}
 			catch(Exception err) 

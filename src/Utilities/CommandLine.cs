@@ -27,6 +27,7 @@ namespace Com.Ixrivik.Exchange.Utilities
 			proc.EnableRaisingEvents = false;
 			proc.Start();
 			proc.WaitForExit();
+			proc.Close();
 		}
 	}
 }

@@ -14,7 +14,11 @@ namespace Com.Ixrivik.Exchange.Utilities
 			// A missing parent key gives null, the same result as a missing value.
 			RegistryKey theKey = root.OpenSubKey(parentKey);
 			if (theKey != null) 
-				return theKey.GetValue(childKey);
+			{
+				object value = theKey.GetValue(childKey);
+				theKey.Close();
+				return value;
+			}
 			else
 				return null; 
 		}
@@ -28,6 +32,7 @@ namespace Com.Ixrivik.Exchange.Utilities
 			{
 				RegistryKey theKey = root.OpenSubKey(parentKey,true);
 				theKey.SetValue(childKey,value);
+				theKey.Close();
 			} 
 			catch (Exception e) 
 			{
