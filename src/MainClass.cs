@@ -19,13 +19,13 @@ namespace Com.Ixrivik.Exchange
 			// Create the configuration
 			CDOConfig config = new CDOConfig();
 
-			MainForm mf = new MainForm();
+			MainForm mainForm = new MainForm();
 			// The form and the configuration reference each other, so both links are set before
 			// the form is shown.
-			config.SetMainForm(mf);
+			config.SetMainForm(mainForm);
 
-			mf.SetCDOConfig(config);
-			mf.Show();
+			mainForm.SetCDOConfig(config);
+			mainForm.Show();
 
 			// Check that CDO is installed
 			if (!config.IsCDOInstalled())
@@ -60,11 +60,11 @@ namespace Com.Ixrivik.Exchange
 					{
 						// Only the missing fields are prompted for. Null and empty values are
 						// treated alike.
-						string es = config.GetExchangeServer();
-						if (es == null || es == "")
+						string exchangeServer = config.GetExchangeServer();
+						if (exchangeServer == null || exchangeServer == "")
 							config.PromptForExchangeServer();
-						string u = config.GetUsername();
-						if (u == null || u == "")
+						string username = config.GetUsername();
+						if (username == null || username == "")
 							config.PromptForUsername();
 					}
 				}
@@ -81,11 +81,11 @@ namespace Com.Ixrivik.Exchange
 			// The DLLs are resolved against the folder holding the executable, whatever the
 			// working directory.
 			string currentDir = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
-			string file1 = currentDir + "\\CDOTest.dll";
-			string file2 = currentDir + "\\DCOMConfig.dll";
+			string cdoTestDll = currentDir + "\\CDOTest.dll";
+			string dcomConfigDll = currentDir + "\\DCOMConfig.dll";
 			// /s suppresses regsvr32 dialogs, and each path is quoted so names containing spaces
 			// stay single arguments.
-			string arg = " /s \"" + file1 + "\" \"" + file2 + "\"";
+			string arg = " /s \"" + cdoTestDll + "\" \"" + dcomConfigDll + "\"";
 			CommandLine.Run(file, arg);
 		}
 	}

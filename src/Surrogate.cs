@@ -16,14 +16,14 @@ namespace Com.Ixrivik.Exchange
 		public void Create(string cdoAppId, string appName) {
 			RegistryKey key = Registry.ClassesRoot;
 			string parentKey = "CLSID\\{3FA7DEB3-6438-101B-ACC1-00AA00423326}";
-			string childKey = "AppID";
+			string valueName = "AppID";
 			
 			//only set the cdo app registry key if it does not (yet) exists
-			object appIdValue = RegistryUtility.GetValue(key, parentKey, childKey);
+			object appIdValue = RegistryUtility.GetValue(key, parentKey, valueName);
 			// An existing AppID link on the class is kept, so running this again never moves the
 			// class to a different AppID.
 			if(appIdValue == null)
-				RegistryUtility.SetValue(key, parentKey, childKey, cdoAppId);
+				RegistryUtility.SetValue(key, parentKey, valueName, cdoAppId);
 				
 			//create the registry entry for the surrogate if it does not (yet) exist	
 			RegistryKey root = Registry.ClassesRoot;
@@ -35,13 +35,13 @@ namespace Com.Ixrivik.Exchange
 			//overwrite the name of the surrogate (always) 
 			key = Registry.ClassesRoot;
 			parentKey = "AppID\\" + cdoAppId;
-			childKey = "";
-			RegistryUtility.SetValue(key, parentKey, childKey, appName);
+			valueName = "";
+			RegistryUtility.SetValue(key, parentKey, valueName, appName);
 			
 			//set the dll surrogate (always) 
-			childKey = "DllSurrogate";
+			valueName = "DllSurrogate";
 			// An empty DllSurrogate value selects the default system surrogate host.
-			RegistryUtility.SetValue(key, parentKey, childKey, "");
+			RegistryUtility.SetValue(key, parentKey, valueName, "");
 		}
 		
 		public void CreateUsingSetDllHost(string appName) {
@@ -56,8 +56,8 @@ namespace Com.Ixrivik.Exchange
 			
 			RegistryKey key = Registry.ClassesRoot;
 			string parentKey = "CLSID\\{3FA7DEB3-6438-101B-ACC1-00AA00423326}\\InprocServer32";
-			string childKey = "";
-			object value = RegistryUtility.GetValue(key, parentKey, childKey);
+			string valueName = "";
+			object value = RegistryUtility.GetValue(key, parentKey, valueName);
 			// Throws if the class has no InprocServer32 default value.
 			string path = value.ToString();
 			
@@ -79,8 +79,8 @@ namespace Com.Ixrivik.Exchange
 			
 			RegistryKey key = Registry.ClassesRoot;
 			string parentKey = "AppID\\" + classId;
-			string childKey = "";
-			object value = RegistryUtility.GetValue(key, parentKey, childKey);
+			string valueName = "";
+			object value = RegistryUtility.GetValue(key, parentKey, valueName);
 			return (string)value;
 		}
 
@@ -88,8 +88,8 @@ namespace Com.Ixrivik.Exchange
 			
 			RegistryKey key = Registry.ClassesRoot;
 			string parentKey = "AppID\\" + classId;
-			string childKey = "";
-			RegistryUtility.SetValue(key, parentKey, childKey, name);
+			string valueName = "";
+			RegistryUtility.SetValue(key, parentKey, valueName, name);
 		}		
 	}
 }

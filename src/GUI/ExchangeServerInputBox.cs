@@ -10,7 +10,7 @@ namespace Com.Ixrivik.Exchange.GUI
 		String exchangeServer;
 		bool canceled = false;
 		
-		private System.Windows.Forms.Label lblUsername;
+		private System.Windows.Forms.Label lblInstructions;
 		private System.Windows.Forms.TextBox txtExchangeServer;
 		private System.Windows.Forms.Label lblExchangeServer;
 		private System.Windows.Forms.Button btnCancel;
@@ -49,7 +49,7 @@ namespace Com.Ixrivik.Exchange.GUI
 		private void InitializeComponent()
 		{
             this.txtExchangeServer = new System.Windows.Forms.TextBox();
-            this.lblUsername = new System.Windows.Forms.Label();
+            this.lblInstructions = new System.Windows.Forms.Label();
             this.lblExchangeServer = new System.Windows.Forms.Label();
             this.btnCancel = new System.Windows.Forms.Button();
             this.btnNext = new System.Windows.Forms.Button();
@@ -63,14 +63,14 @@ namespace Com.Ixrivik.Exchange.GUI
             this.txtExchangeServer.TabIndex = 1;
             this.txtExchangeServer.Text = "";
             // 
-            // lblUsername
+            // lblInstructions
             // 
-            this.lblUsername.Font = new System.Drawing.Font("Tahoma", 8.830189F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((System.Byte)(0)));
-            this.lblUsername.Location = new System.Drawing.Point(24, 8);
-            this.lblUsername.Name = "lblUsername";
-            this.lblUsername.Size = new System.Drawing.Size(288, 64);
-            this.lblUsername.TabIndex = 5;
-            this.lblUsername.Text = "Enter name of Exchange Server. You may enter the machine name (e.g. myserver) or " +
+            this.lblInstructions.Font = new System.Drawing.Font("Tahoma", 8.830189F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((System.Byte)(0)));
+            this.lblInstructions.Location = new System.Drawing.Point(24, 8);
+            this.lblInstructions.Name = "lblInstructions";
+            this.lblInstructions.Size = new System.Drawing.Size(288, 64);
+            this.lblInstructions.TabIndex = 5;
+            this.lblInstructions.Text = "Enter name of Exchange Server. You may enter the machine name (e.g. myserver) or " +
                 "the IP address (e.g. 123.45.67.250)";
             // 
             // lblExchangeServer
@@ -109,7 +109,7 @@ namespace Com.Ixrivik.Exchange.GUI
             this.Controls.Add(this.btnCancel);
             this.Controls.Add(this.btnNext);
             this.Controls.Add(this.txtExchangeServer);
-            this.Controls.Add(this.lblUsername);
+            this.Controls.Add(this.lblInstructions);
             this.Controls.Add(this.lblExchangeServer);
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
             this.Name = "ExchangeServerInputBox";

@@ -46,7 +46,7 @@ namespace Com.Ixrivik.Exchange.GUI
 		private System.Windows.Forms.MenuItem menuDeleteConfig;
 		private System.Windows.Forms.MenuItem menuTestConfig;
 		private System.Windows.Forms.Button btnOK;
-		private System.Windows.Forms.MenuItem menuItem1;
+		private System.Windows.Forms.MenuItem menuFile;
 		private System.Windows.Forms.MenuItem menuClose;
 		private CDOConfig cdoConfig;
 		
@@ -111,7 +111,7 @@ namespace Com.Ixrivik.Exchange.GUI
 			this.lblDomain = new System.Windows.Forms.Label();
 			this.btnTestCDO = new System.Windows.Forms.Button();
 			this.mainMenu1 = new System.Windows.Forms.MainMenu();
-			this.menuItem1 = new System.Windows.Forms.MenuItem();
+			this.menuFile = new System.Windows.Forms.MenuItem();
 			this.menuClose = new System.Windows.Forms.MenuItem();
 			this.menuConfiguration = new System.Windows.Forms.MenuItem();
 			this.menuNewConfig = new System.Windows.Forms.MenuItem();
@@ -304,15 +304,15 @@ namespace Com.Ixrivik.Exchange.GUI
 			// mainMenu1
 			// 
 			this.mainMenu1.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
-																					  this.menuItem1,
+																					  this.menuFile,
 																					  this.menuConfiguration});
 			// 
-			// menuItem1
+			// menuFile
 			// 
-			this.menuItem1.Index = 0;
-			this.menuItem1.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
+			this.menuFile.Index = 0;
+			this.menuFile.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
 																					  this.menuClose});
-			this.menuItem1.Text = "File";
+			this.menuFile.Text = "File";
 			// 
 			// menuClose
 			// 

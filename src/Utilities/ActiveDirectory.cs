@@ -21,7 +21,7 @@ namespace Com.Ixrivik.Exchange.Utilities
 		/// </summary>
 		public static String [] GetUsers() 
 		{
-			DirectoryEntry de1;
+			DirectoryEntry userEntry;
 			String displayname, firstname, lastname;
 
 			String domainName = System.Environment.UserDomainName;
@@ -40,10 +40,10 @@ namespace Com.Ixrivik.Exchange.Utilities
 			{
 				try
 				{
-					de1 = match.GetDirectoryEntry();
+					userEntry = match.GetDirectoryEntry();
 
-					firstname = de1.Properties["GivenName"].Value.ToString();//has to be given name
-					lastname = de1.Properties["sn"].Value.ToString();	// last name; required
+					firstname = userEntry.Properties["GivenName"].Value.ToString();//has to be given name
+					lastname = userEntry.Properties["sn"].Value.ToString();	// last name; required
 
 					displayname = firstname + " " + lastname;//display name with first name & last name
                     
@@ -135,10 +135,10 @@ namespace Com.Ixrivik.Exchange.Utilities
 			{
 				try
 				{
-					DirectoryEntry de1 = match.GetDirectoryEntry();
+					DirectoryEntry userEntry = match.GetDirectoryEntry();
 					// Returns the Mail value of the first match only. A match without Mail throws,
 					// and no match returns null.
-					String mail = de1.Properties["Mail"].Value.ToString();
+					String mail = userEntry.Properties["Mail"].Value.ToString();
                     return mail;
 				}
 				catch (Exception err)

@@ -9,13 +9,13 @@ namespace Com.Ixrivik.Exchange.Utilities
 	public class RegistryUtility
 	{
 		public static object GetValue(RegistryKey root, string parentKey,
-			string childKey) 
+			string valueName) 
 		{
 			// A missing parent key gives null, the same result as a missing value.
 			RegistryKey theKey = root.OpenSubKey(parentKey);
 			if (theKey != null) 
 			{
-				object value = theKey.GetValue(childKey);
+				object value = theKey.GetValue(valueName);
 				theKey.Close();
 				return value;
 			}
@@ -24,14 +24,14 @@ namespace Com.Ixrivik.Exchange.Utilities
 		}
 	
 		public static void SetValue(RegistryKey root, 
-			string parentKey, string childKey, object value) 
+			string parentKey, string valueName, object value) 
 		{
 			// A missing parent key or denied write ends up here; the failure is only written to
 			// the console and the caller is not told.
 			try 
 			{
 				RegistryKey theKey = root.OpenSubKey(parentKey,true);
-				theKey.SetValue(childKey,value);
+				theKey.SetValue(valueName,value);
 				theKey.Close();
 			} 
 			catch (Exception e) 
