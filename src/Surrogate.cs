@@ -15,7 +15,7 @@ namespace Com.Ixrivik.Exchange
 	{
 		public void Create(string cdoAppId, string appName) {
 			RegistryKey key = Registry.ClassesRoot;
-			string parentKey = "CLSID\\{3FA7DEB3-6438-101B-ACC1-00AA00423326}";
+			string parentKey = "CLSID\\" + CDOConfig.CDO_CLASSID;
 			string valueName = "AppID";
 			
 			//only set the cdo app registry key if it does not (yet) exists
@@ -55,7 +55,7 @@ namespace Com.Ixrivik.Exchange
 			string setDllHostPath = currentDir + "setdllhost.exe";
 			
 			RegistryKey key = Registry.ClassesRoot;
-			string parentKey = "CLSID\\{3FA7DEB3-6438-101B-ACC1-00AA00423326}\\InprocServer32";
+			string parentKey = "CLSID\\" + CDOConfig.CDO_CLASSID + "\\InprocServer32";
 			string valueName = "";
 			object value = RegistryUtility.GetValue(key, parentKey, valueName);
 			// Throws if the class has no InprocServer32 default value.
