@@ -26,8 +26,7 @@ namespace Com.Ixrivik.Exchange.DCOMConfig
 			String field = "EnableDCOM";
 			Object value = RegistryUtility.GetValue(lcKey, regPath, field);
 			// Any value other than "Y" reads as false. A missing value throws.
-			bool ret = (value.ToString() == "Y" ? true : false);
-			return ret;
+			return (value.ToString() == "Y" ? true : false);
 		}
 
 		public int GetAuthenticationLevel(String classId) 

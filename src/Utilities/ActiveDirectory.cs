@@ -112,8 +112,7 @@ namespace Com.Ixrivik.Exchange.Utilities
 				// Keeps the text before the first dot, e.g. "mail.corp.local" gives "mail". A name
 				// without a dot is kept whole.
 				int i = hostNameFull.IndexOf('.');
-				String hostName = (i < 0 ? hostNameFull : hostNameFull.Substring(0, i));
-				return hostName;
+				return (i < 0 ? hostNameFull : hostNameFull.Substring(0, i));
 			}
 			catch(Exception err) 
 			{
@@ -138,8 +137,7 @@ namespace Com.Ixrivik.Exchange.Utilities
 					DirectoryEntry userEntry = match.GetDirectoryEntry();
 					// Returns the Mail value of the first match only. A match without Mail throws,
 					// and no match returns null.
-					String mail = userEntry.Properties["Mail"].Value.ToString();
-                    return mail;
+					return userEntry.Properties["Mail"].Value.ToString();
 				}
 				catch (Exception err)
 				{

@@ -16,19 +16,19 @@ namespace Com.Ixrivik.Exchange.Utilities
 		/// </summary>
 		internal sealed class LSA_AccessPolicy 
 		{
-			public const Int32 POLICY_VIEW_LOCAL_INFORMATION  = (Int32)1L;
-			public const Int32 POLICY_VIEW_AUDIT_INFORMATION  = (Int32)2L;
-			public const Int32 POLICY_GET_PRIVATE_INFORMATION = (Int32)4L;
-			public const Int32 POLICY_TRUST_ADMIN             = (Int32)8L;
-			public const Int32 POLICY_CREATE_ACCOUNT          = (Int32)0x10L;
-			public const Int32 POLICY_CREATE_SECRET           = (Int32)0x20L;
-			public const Int32 POLICY_CREATE_PRIVILEGE        = (Int32)0x40L;
-			public const Int32 POLICY_SET_DEFAULT_QUOTA_LIMITS= (Int32)0x80L;
-			public const Int32 POLICY_SET_AUDIT_REQUIREMENTS  = (Int32)0x100L;
-			public const Int32 POLICY_AUDIT_LOG_ADMIN         = (Int32)0x200L;
-			public const Int32 POLICY_SERVER_ADMIN            = (Int32)0x400L;
-			public const Int32 POLICY_LOOKUP_NAMES            = (Int32)0x800L;
-			public const Int32 POLICY_NOTIFICATION            = (Int32)0x1000L;
+			public const Int32 POLICY_VIEW_LOCAL_INFORMATION  = 1;
+			public const Int32 POLICY_VIEW_AUDIT_INFORMATION  = 2;
+			public const Int32 POLICY_GET_PRIVATE_INFORMATION = 4;
+			public const Int32 POLICY_TRUST_ADMIN             = 8;
+			public const Int32 POLICY_CREATE_ACCOUNT          = 0x10;
+			public const Int32 POLICY_CREATE_SECRET           = 0x20;
+			public const Int32 POLICY_CREATE_PRIVILEGE        = 0x40;
+			public const Int32 POLICY_SET_DEFAULT_QUOTA_LIMITS= 0x80;
+			public const Int32 POLICY_SET_AUDIT_REQUIREMENTS  = 0x100;
+			public const Int32 POLICY_AUDIT_LOG_ADMIN         = 0x200;
+			public const Int32 POLICY_SERVER_ADMIN            = 0x400;
+			public const Int32 POLICY_LOOKUP_NAMES            = 0x800;
+			public const Int32 POLICY_NOTIFICATION            = 0x1000;
 			public const Int32 POLICY_ALL_ACCESS              = (
 				POLICY_VIEW_LOCAL_INFORMATION |
 				POLICY_VIEW_AUDIT_INFORMATION |
@@ -319,7 +319,7 @@ namespace Com.Ixrivik.Exchange.Utilities
                
 				LSA_UNICODE_STRING systemName = new LSA_UNICODE_STRING();
 				// Every access flag defined in LSA_AccessPolicy is requested here.
-				int access = (int)(
+				int access = (
 					LSA_AccessPolicy.POLICY_AUDIT_LOG_ADMIN |
 					LSA_AccessPolicy.POLICY_CREATE_ACCOUNT |
 					LSA_AccessPolicy.POLICY_CREATE_PRIVILEGE |
