@@ -306,14 +306,10 @@ namespace Com.Ixrivik.Exchange
 		public String GetExchangeServer() 
 		{ 
 			RegistryKey rootKey = Registry.ClassesRoot;
-			RegistryKey appId = rootKey.OpenSubKey(@"AppID\" + CDOAppId);
-			if (appId != null) {
-				Object value = appId.GetValue("ExchangeServer");
-				appId.Close();
-				return (value == null ? null : (String) value);
-			}
-			else 
-				return null;
+			String regPath = @"AppID\" + CDOAppId;
+			String field = "ExchangeServer";
+			// A missing AppID key gives null, as a missing value does.
+			return (String) Utilities.RegistryUtility.GetValue(rootKey, regPath, field);
 		}
 		
 		public String GetDomain() 
